@@ -1,5 +1,4 @@
 using UnityEngine;
-using JoostenProductions;
 
 [CreateAssetMenu(fileName = "CharacterRole", menuName = "CharacterRoles", order = 1)]
 public class CharacterRole : ScriptableObject {

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using LeChuckAPI;
 using LeChuckAPI.Api;
 using LeChuckAPI.Ad;
-using LeChuckAPI.Utils;
 
 /// <summary>
 /// Level completed overlay: shows the party, saves progress, then unlocks achievements and reports

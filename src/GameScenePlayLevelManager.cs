@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Dialogue;
+using static Dialogue;
 using LeChuckAPI.Api;
-using LeChuckAPI.p2000A;
-using LeChuckAPI.p3000;
 using UnityEngine.Analytics;
 
 /// <summary>

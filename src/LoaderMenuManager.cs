@@ -10,7 +10,7 @@ using UnityEngine.Analytics;
 using LeChuckAPI;
 using LeChuckAPI.Api;
 
-using Dialogue;
+using static Dialogue;
 
 /// <summary>
 /// Startup loader. It probes connectivity, picks and persists the locale, and connects to LeChuck

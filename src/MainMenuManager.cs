@@ -1,10 +1,8 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using Dialogue;
+using static Dialogue;
 using LeChuckAPI.Api;
-using LeChuckAPI.p2000A;
-using LeChuckAPI.p3000;
 
 /// <summary>
 /// Main menu: routes to scenes, opens store and web links, and shows login state and avatar.
@@ -137,7 +135,7 @@ public class MainMenuManager : GameSceneManager
 
         public void ShowMJLogin()
         {
-                LeChuckAPI lechuck = GameManager.Instance.lechuck;
+                LeChuckAPI.LeChuckAPI lechuck = GameManager.Instance.lechuck;
 
                 lechuck.api.login();
         }

@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using TMPro;
 using DG.Tweening;
 
-using Dialogue;
+using static Dialogue;
 
 /// <summary>
 /// Overlay for achievement and loading notifications. Timing uses unscaledTime, so it still runs

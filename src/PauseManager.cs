@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using TMPro;
 using DG.Tweening;
 
-using Dialogue;
+using static Dialogue;
 
 /// <summary>
 /// Pause overlay showing the players' avatars and the level number, with resume, retry and menu

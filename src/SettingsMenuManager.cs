@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using TMPro;
 using System;
 using DG.Tweening;
-using Dialogue;
+using static Dialogue;
 
 using LeChuckAPI;
 using LeChuckAPI.Api;

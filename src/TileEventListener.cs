@@ -187,10 +187,10 @@ public class TileEventListener : MonoBehaviour {
 				}
 				
 			}
-			// Event type none in the filter accepts every event type. A mismatch here replaces a
+			// Event type any in the filter accepts every event type. A mismatch here replaces a
 			// tile uid failure, so the debug output suppresses eventType rejections and an
 			// unmatched uid may go unreported.
-			if (filterCondition.eventType != TileEvent.Type.none && filterCondition.eventType != tileEvent.type) {
+			if (filterCondition.eventType != TileEvent.Type.any && filterCondition.eventType != tileEvent.type) {
 				passFilters = PassFilters.eventType;
 			}
 			

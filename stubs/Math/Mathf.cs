@@ -1,0 +1,38 @@
+// Stand-in for the engine's Mathf so that the game's scripts run without it.
+using System;
+
+namespace UnityEngine;
+
+public struct Mathf
+{
+	public const float PI = (float)Math.PI;
+	public const float Infinity = float.PositiveInfinity;
+	public const float NegativeInfinity = float.NegativeInfinity;
+	public const float Deg2Rad = PI / 180f;
+	public const float Rad2Deg = 180f / PI;
+
+	public static float Abs(float f) => Math.Abs(f);
+	public static float Sqrt(float f) => (float)Math.Sqrt(f);
+	public static float Sin(float f) => (float)Math.Sin(f);
+	public static float Cos(float f) => (float)Math.Cos(f);
+	public static float Tan(float f) => (float)Math.Tan(f);
+	public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+	public static float Floor(float f) => (float)Math.Floor(f);
+	public static int FloorToInt(float f) => (int)Math.Floor(f);
+	public static float Round(float f) => (float)Math.Round(f);
+	public static float Min(float a, float b) => a < b ? a : b;
+	public static float Max(float a, float b) => a > b ? a : b;
+	public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
+	public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
+	public static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
+	public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+
+	public static float SmoothStep(float from, float to, float t)
+	{
+		t = Clamp01(t);
+		t = -2f * t * t * t + 3f * t * t;
+		return to * t + from * (1f - t);
+	}
+
+	public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), float.Epsilon * 8f);
+}
