@@ -81,9 +81,8 @@ public sealed class Texture2D : Texture
 public sealed class Sprite : Object
 {
 	public Texture2D texture { get; private set; }
-	public Rect rect { get; private set; }
 
-	public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+	public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
 }
 
 public class Light : Behaviour
@@ -188,10 +187,7 @@ public class Collision
 
 public struct RaycastHit
 {
-	public Transform transform => collider?.transform;
-	public Collider collider { get; internal set; }
-	public Vector3 point { get; internal set; }
-	public float distance { get; internal set; }
+	public Transform transform { get; internal set; }
 }
 
 public static class Physics
@@ -227,11 +223,10 @@ public static class Physics
 					far = Math.Min(far, Math.Max(a, b));
 				}
 				if (near > far || near < 0f) continue;
-				var point = t.Point(o + d * near + box.center);
-				float dist = Vector3.Distance(point, ray.origin);
+				float dist = Vector3.Distance(t.Point(o + d * near + box.center), ray.origin);
 				if (dist >= best) continue;
 				best = dist;
-				hitInfo = new RaycastHit { collider = box, point = point, distance = dist };
+				hitInfo = new RaycastHit { transform = t };
 			}
 		}
 		return best < float.PositiveInfinity;

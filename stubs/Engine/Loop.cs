@@ -50,6 +50,7 @@ public static class EngineHost
 		Time.scale = 1f;
 		Time.fixedStep = 0.02f;
 		DG.Tweening.DOTween.Clear();
+		LeChuckAPI.LeChuckAPI.Clear();
 		Event.current = null;
 		frame = 0;
 		nextScene = null;

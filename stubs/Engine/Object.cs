@@ -19,7 +19,7 @@ public class Object
 	public static implicit operator bool(Object o) => !Dead(o);
 	public override bool Equals(object o) => o is Object u ? this == u : o == null && destroyed;
 	public override int GetHashCode() => base.GetHashCode();
-	public override string ToString() => name + " (" + GetType().FullName + ")";
+	public override string ToString() => destroyed ? "null" : name + " (" + GetType().FullName + ")";
 
 	// Deferred to the end of the frame, or t seconds of scaled time later.
 	public static void Destroy(Object obj, float t = 0f)

@@ -9,7 +9,6 @@ public static class Application
 	public static bool isEditor => false;
 	public static bool isPlaying => true;
 	public static SystemLanguage systemLanguage => EngineHost.systemLanguage;
-	public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 	public static void OpenURL(string url) => EngineHost.Write("OpenURL: " + url);
 }
 

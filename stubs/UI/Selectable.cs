@@ -3,7 +3,7 @@ namespace UnityEngine.UI;
 
 public class Selectable : MonoBehaviour
 {
-	[SerializeField] Image targetImage;
+	Image targetImage;
 
 	// The Image set here, else the one on the same GameObject.
 	public Image image
