@@ -9,7 +9,7 @@ public class AchievementsManager : MonoBehaviour
 	public AchievementItem[] availableAchievements = new AchievementItem[0];
 	public string unlockedKeyPrefix = "achievement_";
 
-	public bool IsUnlocked(AchievementItem achievementItem)
+	protected bool IsUnlocked(AchievementItem achievementItem)
 	{
 		return PlayerPrefs.GetInt(unlockedKeyPrefix + achievementItem.uid, 0) == 1;
 	}

@@ -75,7 +75,7 @@ public class GroundTile : MonoBehaviour {
 				// edit mode. They stay inactive until a character enters.
 				surroundingTilesCheck = GameObject.Instantiate (prefabFloorChecks, transform.position, transform.rotation, transform);
 				surroundingTilesCheck.SetActive (false);
-				GroundTileFloorCheck[] checkComponents = surroundingTilesCheck.GetComponentsInChildren<GroundTileFloorCheck> ();
+				GroundTileFloorCheck[] checkComponents = surroundingTilesCheck.GetComponentsInChildren<GroundTileFloorCheck> (true);
 				foreach (GroundTileFloorCheck check in checkComponents) {
 					check.groundTileScript = this;
 				}

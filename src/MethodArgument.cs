@@ -15,10 +15,6 @@ public class MethodArgument
 		{
 			return EventNode.GetType(type);
 		}
-		set
-		{
-			type = value.ToString();
-		}
 	}
 
 	public object Get()
