@@ -22,7 +22,6 @@ public static class PlayerPrefs
 	public static void SetInt(string key, int value) => values[key] = value;
 	public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
 	public static void SetString(string key, string value) => values[key] = value;
-	public static void DeleteAll() => values.Clear();
 }
 
 public static class Debug

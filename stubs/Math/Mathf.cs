@@ -25,7 +25,6 @@ public struct Mathf
 	public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
 	public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
 	public static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
-	public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 
 	public static float SmoothStep(float from, float to, float t)
 	{
@@ -34,5 +33,4 @@ public struct Mathf
 		return to * t + from * (1f - t);
 	}
 
-	public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), float.Epsilon * 8f);
 }

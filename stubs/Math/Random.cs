@@ -5,9 +5,6 @@ public static class Random
 {
 	static System.Random rng = new System.Random();
 
-	// For hosts that want repeatable runs.
-	public static void InitState(int seed) => rng = new System.Random(seed);
-
 	// Max included.
 	public static float Range(float min, float max) => min + (max - min) * (rng.Next(0x1000001) / (float)0x1000000);
 
