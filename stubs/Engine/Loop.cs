@@ -51,6 +51,7 @@ public static class EngineHost
 		Time.fixedStep = 0.02f;
 		DG.Tweening.DOTween.Clear();
 		LeChuckAPI.LeChuckAPI.Clear();
+		Random.Seed();
 		Event.current = null;
 		frame = 0;
 		nextScene = null;

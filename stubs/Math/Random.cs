@@ -5,6 +5,9 @@ public static class Random
 {
 	static System.Random rng = new System.Random();
 
+	// The host's reset makes each run repeat the same draws.
+	internal static void Seed() => rng = new System.Random(0);
+
 	// Max included.
 	public static float Range(float min, float max) => min + (max - min) * (rng.Next(0x1000001) / (float)0x1000000);
 

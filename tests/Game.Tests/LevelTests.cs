@@ -168,7 +168,8 @@ public class LevelTests
 		Assert.True(camera.position.x < 20 && camera.position.x > 0);
 		Run(3f);
 		Vector3 behindSam = camera.position;
-		Assert.True(Vector3.Distance(new Vector3(0, 0, -600), behindSam) < 0.1f);
+		// Sam may have stepped while it followed Leo; the camera is behind wherever it stands.
+		Assert.True(Vector3.Distance(new Vector3(sam.transform.position.x, 0, -600), behindSam) < 0.1f);
 
 		sam.myCharacter.HealthKill();
 		Place(sam, row[4]);
