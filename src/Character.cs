@@ -187,6 +187,7 @@ public class Character : MonoBehaviour
 		SendMessage(groundTile != null ? "OnTileEnter" : "OnNullTileEnter", null, SendMessageOptions.DontRequireReceiver);
 	}
 
+	// No component of a character receives tile exits; the tile itself reports them.
 	public void TriggerTileExit(GroundTile groundTile)
 	{
 	}

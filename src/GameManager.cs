@@ -163,7 +163,7 @@ public class GameManager : MonoBehaviour
 		return urlPortal + locale.ToString();
 	}
 
-	// Fade phases reported by SceneFader.
+	// Fade phases reported by SceneFader; no script of the game listens to them.
 	public void TriggerStartFadeIn(float duration)
 	{
 	}
