@@ -65,25 +65,24 @@ public class AudioManager : MonoBehaviour
 		}
 	}
 
+	protected void Stop(NamedAudio[] list)
+	{
+		foreach (NamedAudio audio in list)
+		{
+			if (audio.audioSource != null) audio.audioSource.Stop();
+		}
+	}
+
 	public void StopAllThemes()
 	{
-		foreach (NamedAudio theme in themes)
-		{
-			if (theme.audioSource != null) theme.audioSource.Stop();
-		}
+		Stop(themes);
 		channels.Clear();
 	}
 
 	public void StopAll()
 	{
-		foreach (NamedAudio sound in sounds)
-		{
-			if (sound.audioSource != null) sound.audioSource.Stop();
-		}
-		foreach (NamedAudio theme in themes)
-		{
-			if (theme.audioSource != null) theme.audioSource.Stop();
-		}
+		Stop(sounds);
+		Stop(themes);
 	}
 
 	/// <summary>
@@ -100,10 +99,7 @@ public class AudioManager : MonoBehaviour
 		}
 		if (mute)
 		{
-			foreach (NamedAudio sound in sounds)
-			{
-				if (sound.audioSource != null) sound.audioSource.Stop();
-			}
+			Stop(sounds);
 		}
 	}
 }

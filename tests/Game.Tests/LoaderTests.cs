@@ -7,9 +7,10 @@ using Xunit;
 // Job 1: the loader picks and stores the locale, shows the tip and fades to the next scene.
 public class LoaderTests
 {
-	static LoaderMenuManager StartLoader(string storedLocale = null, int bestLevel = 1)
+	static LoaderMenuManager StartLoader(string storedLocale = null, int bestLevel = 1, SystemLanguage language = SystemLanguage.English)
 	{
 		EngineHost.Reset(FirstScene.name);
+		EngineHost.systemLanguage = language;
 		if (storedLocale != null) PlayerPrefs.SetString("userLocale", storedLocale);
 		PlayerPrefs.SetInt("bestLevel", bestLevel);
 		LoaderMenuManager loader = FirstScene.Build();
@@ -53,10 +54,7 @@ public class LoaderTests
 	[Fact]
 	public void SpanishSystemLanguageChoosesSpanish()
 	{
-		EngineHost.Reset(FirstScene.name);
-		EngineHost.systemLanguage = SystemLanguage.Spanish;
-		LoaderMenuManager loader = FirstScene.Build();
-		EngineHost.Frame();
+		LoaderMenuManager loader = StartLoader(language: SystemLanguage.Spanish);
 
 		Assert.True(EngineHost.RunUntil(() => loader.panelTip.activeSelf, 30f));
 		Assert.True(loader.tipSpanish.activeSelf);
