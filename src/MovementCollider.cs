@@ -29,6 +29,7 @@ public class MovementCollider : MonoBehaviour {
 	void OnEnable() {
 		activeCollisions = 0;
 		collidingObjects = new List<Collider> ();
+		contactTile = null;
 	}
 
 	void OnTriggerEnter(Collider other) {

@@ -37,11 +37,10 @@ public class OnCharacterKillShrink : OnCharacterKillBehaviour {
 		Vector3 originalScale = transform.localScale;
 
 		targetScale = new Vector3 ();
-		// Divides by the factor, and a factor of 0 targets zero. Example: localScale.x 2 with
-		// targetScaleX 0.5 gives 4.
-		targetScale.x = (targetScaleX == 0 ? 0 : originalScale.x / targetScaleX);
-		targetScale.y = (targetScaleY == 0 ? 0 : originalScale.y / targetScaleY);
-		targetScale.z = (targetScaleZ == 0 ? 0 : originalScale.z / targetScaleZ);
+		// Multiplies by the factor. Example: localScale.x 2 with targetScaleX 0.5 gives 1.
+		targetScale.x = originalScale.x * targetScaleX;
+		targetScale.y = originalScale.y * targetScaleY;
+		targetScale.z = originalScale.z * targetScaleZ;
 
 		// Resize the collider if found
 		if (boxCollider)

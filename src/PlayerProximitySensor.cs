@@ -82,24 +82,28 @@ public class PlayerProximitySensor : MonoBehaviour {
 				this.SwitchOff();
 			}
 
-			// When every player is checked, each one can flip the state, so the last player in the
-			// list decides the result for that pass.
+			// When every player is checked, the sensor is on while any of them is in range.
+			bool isChecked = false;
+			bool inRange = false;
 			foreach(Player character in this.playLevelManager.allPlayers) {
 			
 				if(!this.onlyCheckLeader || character.status==Player.Status.leader) {
 
+					isChecked = true;
 					float distance = Mathf.Abs(Vector3.Distance(this.referencePoint.transform.position, character.gameObject.transform.position));
-					if(distance<=this.maxDistance && !this.isOn) {
-					
-						this.SwitchOn();
-					
-					}
-					else if(distance>this.maxDistance && this.isOn) {
-						this.SwitchOff();
+					if(distance<=this.maxDistance) {
+						inRange = true;
 					}
 				
 				}
 
+			}
+
+			if(isChecked && inRange) {
+				this.SwitchOn();
+			}
+			else if(isChecked) {
+				this.SwitchOff();
 			}
 
 		}

@@ -257,6 +257,25 @@ public class TileEventListener : MonoBehaviour {
 			
 		}
 		if (passFilters == PassFilters.yes) {
+			if (filterCondition.enemyConditions.mustBeEnemy == BoolFilter.no && tileEvent.enemy != null) {
+				passFilters = PassFilters.enemy;
+			}
+			if (filterCondition.enemyConditions.mustBeEnemy == BoolFilter.yes) {
+				if (tileEvent.enemy == null) {
+					passFilters = PassFilters.enemy;
+				}
+				else {
+					if (filterCondition.enemyConditions.enemyOject != null && filterCondition.enemyConditions.enemyOject != tileEvent.character) {
+						passFilters = PassFilters.enemy;
+					}
+					if (filterCondition.enemyConditions.uid != null && filterCondition.enemyConditions.uid.Length > 0 && filterCondition.enemyConditions.uid != tileEvent.character.uid) {
+						passFilters = PassFilters.enemy;
+					}
+				}
+			}
+			
+		}
+		if (passFilters == PassFilters.yes) {
 
 			if (filterCondition.playerConditions.mustBePlayer == BoolFilter.no && tileEvent.player != null) {
 				passFilters = PassFilters.player;

@@ -105,6 +105,7 @@ public class LevelEnemyTests
 		Player leo = null;
 		Enemy slime = null;
 		OnCharacterKillDeactivate vanish = null;
+		OnCharacterKillShrink shrink = null;
 		int died = 0, killStarted = 0;
 		GameScenePlayLevelManager level = Play(() =>
 		{
@@ -116,6 +117,10 @@ public class LevelEnemyTests
 			vanish.time = 0.5f;
 			vanish.deleteOnCompleteTime = 1f;
 			FirstScene.Child<OnCharacterKillEvents>(slime.gameObject, "Events").OnKillStartEvents.AddListener(() => killStarted++);
+			shrink = FirstScene.Child<OnCharacterKillShrink>(slime.gameObject, "Shrink");
+			shrink.targetScaleX = shrink.targetScaleY = 0.5f;
+			shrink.targetScaleZ = 0;
+			shrink.shrinkTime = 0.1f;
 		});
 		Run(0.5f);
 
@@ -130,6 +135,7 @@ public class LevelEnemyTests
 		Assert.True(vanish.gameObject.activeSelf);
 		Run(0.6f);
 		Assert.False(vanish.gameObject.activeSelf);
+		Assert.Equal(new Vector3(0.5f, 0.5f, 0).ToString(), shrink.transform.localScale.ToString());
 		Run(1f);
 		Assert.True(slime == null);
 	}

@@ -78,6 +78,16 @@ public class LevelTests
 		Assert.True(leo.myMovementScript.collisionLeft);
 		Assert.Equal(40, leo.transform.position.x);
 		Assert.Same(row[4], leo.myMovementScript.groundTile);
+
+		// Hidden before its landing was handed on, then shown again there: the tile is handed on.
+		EngineHost.SetAxis("Horizontal", 0);
+		leo.transform.position = far.groundPosition.position;
+		Contacts();
+		leo.gameObject.SetActive(false);
+		Run(0.1f);
+		leo.gameObject.SetActive(true);
+		Run(0.2f);
+		Assert.Same(far, leo.myMovementScript.groundTile);
 	}
 
 	// Job 8

@@ -37,15 +37,31 @@ public class LevelTileTests
 		Assert.True(RunUntil(() => leo.myMovementScript.groundTile == to && !leo.myMovementScript.isMoving));
 	}
 
+	static TileEventListener.TileEventTriggerCheck Foes(List<TileEvent> events, TileEventListener.BoolFilter mustBeEnemy, Character enemyOject = null)
+	{
+		TileEventListener.TileEventTriggerCheck check = Trigger(TileEvent.Type.enter, events);
+		check.filterCondition.playerConditions.mustBePlayer = TileEventListener.BoolFilter.any;
+		check.filterCondition.enemyConditions.mustBeEnemy = mustBeEnemy;
+		check.filterCondition.enemyConditions.enemyOject = enemyOject;
+		return check;
+	}
+
 	// Job 17
 	[Fact]
 	public void SteppingOnAndOffATileAndIntoAZoneFiresTheirFilteredEventsAfterTheDelay()
 	{
 		List<TileEvent> entered = new List<TileEvent>(), exited = new List<TileEvent>(), zoned = new List<TileEvent>();
+		List<TileEvent> foes = new List<TileEvent>(), notFoes = new List<TileEvent>(), named = new List<TileEvent>();
 		ZoneTile zone = null;
+		Enemy slime = null;
 		Level(() =>
 		{
-			row[3].gameObject.AddComponent<TileEventListener>().autoTriggers = new[] { Trigger(TileEvent.Type.enter, entered), Trigger(TileEvent.Type.exit, exited) };
+			GroundTile den = Tile(0, 10);
+			slime = Foe("Slime", den);
+			den.gameObject.AddComponent<TileEventListener>().autoTriggers = new[] { Foes(foes, TileEventListener.BoolFilter.yes),
+				Foes(notFoes, TileEventListener.BoolFilter.no), Foes(named, TileEventListener.BoolFilter.yes, leo.GetComponent<Character>()) };
+			row[3].gameObject.AddComponent<TileEventListener>().autoTriggers = new[] { Trigger(TileEvent.Type.enter, entered), Trigger(TileEvent.Type.exit, exited),
+				Foes(foes, TileEventListener.BoolFilter.yes), Foes(notFoes, TileEventListener.BoolFilter.no) };
 			zone = new GameObject("Zone").AddComponent<ZoneTile>();
 			zone.collisionLayers = 1;
 			zone.gameObject.AddComponent<TileEventListener>().autoTriggers = new[] { Trigger(TileEvent.Type.any, zoned) };
@@ -58,6 +74,10 @@ public class LevelTileTests
 		Assert.Same(row[3], entered[0].groundTile);
 		Assert.Same(row[3], leo.myMovementScript.groundTile.surroundingTiles.left.surroundingTiles.right);
 		Assert.Empty(exited);
+		// The enemy group: yes passes only an enemy, and only the one named; no refuses one.
+		Assert.Same(slime, Assert.Single(foes).enemy);
+		Assert.Same(leo, Assert.Single(notFoes).player);
+		Assert.Empty(named);
 		Hop(-1, row[2]);
 		Assert.True(RunUntil(() => exited.Count == 1, 1f));
 		Assert.Single(entered);
@@ -203,9 +223,9 @@ public class LevelTileTests
 	public void AZoneSwitcherAdoptsTheHeroAndSensorsReportTheLeadersProximity()
 	{
 		ZoneSwitcher switcher = null;
-		PlayerProximitySensor lamp = null;
+		PlayerProximitySensor lamp = null, beacon = null;
 		ProximitySensor sensor = null;
-		List<string> heard = new List<string>();
+		List<string> heard = new List<string>(), beaconHeard = new List<string>();
 		Level(() =>
 		{
 			switcher = new GameObject("ZoneSwitcher").AddComponent<ZoneSwitcher>();
@@ -224,6 +244,14 @@ public class LevelTileTests
 			lamp.OnSwitchOn.AddListener(() => heard.Add("lamp on"));
 			sensor = FirstScene.Child<ProximitySensor>(row[4].gameObject, "Sensor");
 			sensor.collisionTags.Add("Player");
+
+			Hero("PlayerAmy", Tile(0, 10));
+			beacon = new GameObject("Beacon").AddComponent<PlayerProximitySensor>();
+			beacon.transform.position = new Vector3(20, 0, 0);
+			beacon.maxDistance = 25;
+			beacon.onlyCheckLeader = false;
+			beacon.OnSwitchOn.AddListener(() => beaconHeard.Add("on"));
+			beacon.OnSwitchOff.AddListener(() => beaconHeard.Add("off"));
 		});
 		Run(0.8f);
 		Assert.False(lamp.isOn);
@@ -250,6 +278,15 @@ public class LevelTileTests
 		sensor.SendMessage("OnTriggerExit", leo.GetComponent<BoxCollider>());
 		Assert.Equal(new[] { "enter PlayerLeo", "exit PlayerLeo" }, ear.heard);
 		Assert.Equal(new[] { "open back", "lamp on" }, heard);
+
+		// Checking every player: on while any of them is near, and the events only on a change.
+		Assert.True(beacon.isOn);
+		beacon.transform.position = new Vector3(200, 0, 0);
+		Run(0.8f);
+		beacon.transform.position = new Vector3(0, 0, 90);
+		Run(1.6f);
+		Assert.True(beacon.isOn);
+		Assert.Equal(new[] { "off", "on" }, beaconHeard);
 	}
 	// Job 36
 	[Fact]
