@@ -99,7 +99,7 @@ public class PlayerProximitySensor : MonoBehaviour {
 
 			}
 
-			if(isChecked && inRange) {
+			if(inRange) {
 				this.SwitchOn();
 			}
 			else if(isChecked) {
