@@ -200,8 +200,6 @@ public class AutoMoveTowards {
 			lastMovement = movementEvent;
 			AddMovement (movementEvent);
 
-			usedMovements++;
-
 			if(OnMovementStart != null)
 				OnMovementStart(this, movementEvent);
 
@@ -284,7 +282,7 @@ public class AutoMoveTowards {
 		}
 
 		if(normalizationMethod != null)
-			normalizationMethod(currentPosition);
+			currentPosition = normalizationMethod(currentPosition);
 		
 		MovementEvent movementEvent = new MovementEvent ();
 		movementEvent.movement = MovementHandler.Movement.none;

@@ -78,7 +78,7 @@ public class ConstantSmoothMovement : MonoBehaviour
                 time = Mathf.SmoothStep(0f, 1f, time);
             }
 
-            targetTransform.localPosition = Vector3.Lerp(startPosition, (Vector3)displacementDestination, Mathf.SmoothStep(0f, 1f, time));
+            targetTransform.localPosition = Vector3.Lerp(startPosition, (Vector3)displacementDestination, time);
 
             if (time >= 1)
             {

@@ -67,7 +67,7 @@ public class DoorHandler : MonoBehaviour {
 	
 	void FixedUpdate () {
 		
-		this.DoTransition();
+		this.DoTransition(this.instant);
 
 	}
 
@@ -106,8 +106,8 @@ public class DoorHandler : MonoBehaviour {
 
 			float transpose = 1;
 			if(!instant && this.transitionDuration>0) {
-				// Progress 0..1 over transitionDuration; past 1 Slerp clamps, so blades stay at
-				// the target.
+				// Progress 0..1 over transitionDuration; past 1 Lerp and Slerp clamp, so blades stay
+				// at the target.
 				transpose = ((Time.time - this.movementStarted)/this.transitionDuration);
 			}
 
@@ -115,7 +115,7 @@ public class DoorHandler : MonoBehaviour {
 
 				// Targets are offsets added to the start pose, so the open and close values are
 				// relative, not absolute.
-				blade.target.localPosition = Vector3.Slerp(blade.startPosition, (blade.startPosition + blade.targetPosition), transpose);
+				blade.target.localPosition = Vector3.Lerp(blade.startPosition, (blade.startPosition + blade.targetPosition), transpose);
 				blade.target.localRotation = Quaternion.Slerp(Quaternion.Euler(blade.startRotation), Quaternion.Euler(blade.startRotation + blade.targetRotation), transpose);
 
 			}

@@ -265,11 +265,11 @@ public class Enemy : MonoBehaviour {
 				Quaternion rotation = Quaternion.LookRotation(direction);
 				Vector3 euler = rotation.eulerAngles;
 				
-				// This is the yaw of the enemy model relative to the object's look direction.
-				// Values below -180 are wrapped up by 360, so -270 becomes 90. The object only
+				// This is the yaw of the enemy model relative to the object's look direction,
+				// wrapped into -180..180, so -270 becomes 90 and 340 becomes -20. The object only
 				// turns while this stays inside clampY, and otherwise it keeps its last rotation.
 				Vector3 relativeAngle = myRotation.eulerAngles - euler;
-				if (relativeAngle.y < -180) relativeAngle.y += 360; else {}
+				if (relativeAngle.y < -180) relativeAngle.y += 360; else if (relativeAngle.y > 180) relativeAngle.y -= 360;
 				
 				if (relativeAngle.y >= obj.clampY.x && relativeAngle.y <= obj.clampY.y) {
 					myTransform.rotation = Quaternion.Euler(euler.x, euler.y, euler.z);
@@ -645,7 +645,7 @@ public class Enemy : MonoBehaviour {
 		}
 		if (myMovementScript.canAutoMove && status != Status.guarding) {
 			StopCoroutine("FollowTheLeaderCoroutine");
-			StartCoroutine(FollowTheLeaderCoroutine());
+			StartCoroutine("FollowTheLeaderCoroutine");
 		}
 	}
 	

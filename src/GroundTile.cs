@@ -335,7 +335,7 @@ public class GroundTile : MonoBehaviour {
 			StopCoroutine ("TriggerCharacterExitCoroutine");
 			// The by-name StartCoroutine form lets the StopCoroutine calls cancel this coroutine.
 			// The StopCoroutine just before it prevents two cleanups from overlapping.
-			StartCoroutine (TriggerCharacterExitCoroutine ());
+			StartCoroutine ("TriggerCharacterExitCoroutine");
 		}
 		else {
 			DoCharacterExit (character);
@@ -387,11 +387,11 @@ public class GroundTile : MonoBehaviour {
 
 	
 	protected Color gizmoColorAllow = new Color (0f, 0f, 0f, 0.2f);
-	protected Color gizmoColorDisallow = new Color (255f, 0f, 0f, 0.5f);
-	protected Color gizmoColorCenter = new Color (255f, 255f, 255f, 0.1f);
-	protected Color gizmoColorDeath = new Color (255f, 130f, 0f, 0.5f);
-	protected Color gizmoColorLock = new Color (255f, 0f, 0f, 0.2f);
+	protected Color gizmoColorDisallow = new Color (1f, 0f, 0f, 0.5f);
+	protected Color gizmoColorCenter = new Color (1f, 1f, 1f, 0.1f);
+	protected Color gizmoColorDeath = new Color (1f, 130f / 255f, 0f, 0.5f);
+	protected Color gizmoColorLock = new Color (1f, 0f, 0f, 0.2f);
 	protected Color gizmoColorText = new Color (0f, 0f, 0f, 1f);
-	protected Color gizmoColorListeners = new Color (255f, 0f, 0f, 0.25f);
+	protected Color gizmoColorListeners = new Color (1f, 0f, 0f, 0.25f);
 	protected GUIStyle labelUidStyle;
 }

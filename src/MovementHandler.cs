@@ -71,8 +71,8 @@ public class MovementHandler : MonoBehaviour
         character = GetComponent<Character>();
         gOCollider = GetComponent<Collider>();
         gORigidbody = GetComponent<Rigidbody>();
-        // A character without a role keeps the inspector defaults for speed and heights. Note that
-        // moveTo reads character.role.jumpHeight regardless.
+        // A character without a role keeps the inspector defaults for speed and heights, and moveTo
+        // makes it step without a jump.
         if (character.role != null)
         {
             SetPropertiesFromRole(character.role);
@@ -424,12 +424,11 @@ public class MovementHandler : MonoBehaviour
     public void setGroundTile(GroundTile groundTile)
     {
         // Stops any pending delayed enter, so only the latest tile request finishes. StopCoroutine
-        // by name only matches coroutines started by name, while the one below is started from an
-        // IEnumerator.
+        // by name only matches coroutines started by name, as the one below is.
         StopCoroutine("setGroundTileCoroutine");
         if (groundTile != null)
         {
-            StartCoroutine(setGroundTileCoroutine(groundTile));
+            StartCoroutine("setGroundTileCoroutine", groundTile);
         }
         else
         {
@@ -626,7 +625,7 @@ public class MovementHandler : MonoBehaviour
         }
         // The upward offset makes the jump. Update then keeps this y and waits for grounded before
         // ending the move.
-        gameObject.transform.Translate(UnityEngine.Vector3.up * character.role.jumpHeight);
+        gameObject.transform.Translate(UnityEngine.Vector3.up * (character.role != null ? character.role.jumpHeight : 0f));
         GameManager.Instance.audioManager.PlaySound(character.soundStep);
         if (character.audioStep != null)
         {

@@ -39,7 +39,7 @@ public abstract class OnCharacterKillBehaviour : MonoBehaviour {
         if (deleteOnCompleteTime >= 0)
         {
             // Destroy the character after the delay
-            Character character = GetComponentInParent<Character>();
+            Character character = GetComponentInParent<Character>(true);
             if (character != null)
             {
                 character.DestroyAfterTime(deleteOnCompleteTime);

@@ -17,6 +17,7 @@ public class OnCharacterKillShrink : OnCharacterKillBehaviour {
 	protected Vector3 targetScale;
 	protected Vector3 targetColliderScale;
 	private Vector3 velocity = Vector3.zero;
+	private Vector3 colliderVelocity = Vector3.zero;
 
 	private BoxCollider boxCollider;
 
@@ -48,9 +49,9 @@ public class OnCharacterKillShrink : OnCharacterKillBehaviour {
 			Vector3 originalColliderSize = boxCollider.size;
 
 			targetColliderScale = new Vector3 ();
-			targetColliderScale.x = (targetScaleX == 0 ? 0 : targetColliderScale.x / targetScaleX);
-			targetColliderScale.y = (targetScaleY == 0 ? 0 : targetColliderScale.y / targetScaleY);
-			targetColliderScale.z = (targetScaleZ == 0 ? 0 : targetColliderScale.z / targetScaleZ);
+			targetColliderScale.x = (targetScaleX == 0 ? 0 : originalColliderSize.x / targetScaleX);
+			targetColliderScale.y = (targetScaleY == 0 ? 0 : originalColliderSize.y / targetScaleY);
+			targetColliderScale.z = (targetScaleZ == 0 ? 0 : originalColliderSize.z / targetScaleZ);
 		}
 		
 	}
@@ -70,11 +71,12 @@ public class OnCharacterKillShrink : OnCharacterKillBehaviour {
 				// Shrink the collider if found
 				if (boxCollider)
 				{
-					boxCollider.size = Vector3.SmoothDamp (transform.localScale, targetScale, ref velocity, shrinkTime, Mathf.Infinity, Time.fixedDeltaTime);
+					boxCollider.size = Vector3.SmoothDamp (boxCollider.size, targetColliderScale, ref colliderVelocity, shrinkTime, Mathf.Infinity, Time.fixedDeltaTime);
 				}
 			}
 			else
 			{
+				transitionStarted = false;
                 MarkAsCompleted();
             }
 		}

@@ -22,6 +22,7 @@ public class OnCharacterKillTint : OnCharacterKillBehaviour {
 
 	protected void TintOn(){
 		int i = 0;
+		tintOffColor.Clear();
 		foreach(MeshRenderer meshRenderer in meshRenderers){
 			// Reading material gives each renderer its own instance, so shared materials keep
 			// their colour. Colours are stored in renderer order for TintOff.

@@ -126,6 +126,7 @@ public class Player : MonoBehaviour
 				leaderFirstLeader.myMovementScript.canAutoMove = true;
 				// Change the leader of those players so that the new leaders is the current player
 				SetLeader(null);
+				status = Status.leader;
 				leaderFirstLeader.SetLeader(this);
 				// Then modify the current player state to have him as leader (this will adapt the player current state)
 				myMovementScript.canAutoMove = false;
@@ -1066,7 +1067,7 @@ public class Player : MonoBehaviour
 		StopCoroutine("FollowTheLeaderCoroutine");
 		if (leader != null && !followMePaused && followLeaders && isActiveAndEnabled)
 		{
-			StartCoroutine(FollowTheLeaderCoroutine());
+			StartCoroutine("FollowTheLeaderCoroutine");
 		}
 	}
 

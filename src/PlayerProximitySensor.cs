@@ -58,7 +58,7 @@ public class PlayerProximitySensor : MonoBehaviour {
 		/* Initial check */
 		this.CheckProximity();
 
-		this.newCheck = this.checkTime;
+		this.newCheck = Time.unscaledTime + this.checkTime;
 
 	}
 

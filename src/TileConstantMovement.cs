@@ -85,9 +85,7 @@ public class TileConstantMovement : MonoBehaviour {
 				displacementTranspose = Mathf.SmoothStep(0f, 1f, displacementTranspose);
 			}
 
-			// SmoothStep is applied here a second time when smoothStep is set, and once even when
-			// it is off.
-			Vector3 newPosition = Vector3.Lerp(this.startPosition, (Vector3)this.displacementDestination, Mathf.SmoothStep(0f, 1f, displacementTranspose));
+			Vector3 newPosition = Vector3.Lerp(this.startPosition, (Vector3)this.displacementDestination, displacementTranspose);
 
 			/* we need to check this before we set the new position */
 			Vector3 tileOffsetDistance = newPosition - this.targetTransform.localPosition;

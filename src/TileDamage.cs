@@ -395,9 +395,9 @@ public class TileDamage : MonoBehaviour {
         Character character = tileEvent.character;
         if (character != null)
         {
-            // The deactivation check runs before the active event is cleared, and only while some
-            // event is still held.
-            if ((activeTileEvent != null) && CheckFilterConditions("deactivation", tileEvent, deactivationCondition))
+            // The deactivation check runs before the active event is cleared, only while some
+            // event is still held and the tile is activating or active.
+            if ((activeTileEvent != null) && (status == Status.activating || status == Status.active) && CheckFilterConditions("deactivation", tileEvent, deactivationCondition))
             {
                 SetStatus(Status.deactivating);
             }
@@ -445,10 +445,9 @@ public class TileDamage : MonoBehaviour {
     /// </summary>
     public void SetStatus(Status status)
     {
-        // Stopping by name does not stop coroutines started through an IEnumerator; the timed
-        // coroutines re-check the required status instead, so stale ones do nothing once the
-        // status has moved on.
-        StopCoroutine("SetStatusAfterTime");
+        // The timed transitions are this script's only coroutines, so stopping them all drops
+        // any pending one from an earlier status.
+        StopAllCoroutines();
         if (debug) Debug.Log(gameObject.name + ": SetStatus(" + status + ")");
         prevStatus = this.status;
         this.status = status;

@@ -135,9 +135,8 @@ public class TileSingleMovement : MonoBehaviour {
 
 			Vector3 newPosition;
 			if(this.smoothStep) {
-				// With smoothStep set, easing is applied twice to the progress value.
 				displacementTranspose = Mathf.SmoothStep(0f, 1f, displacementTranspose);
-				newPosition = Vector3.Lerp(this.startPosition, (Vector3)this.displacementDestination, Mathf.SmoothStep(0f, 1f, displacementTranspose));
+				newPosition = Vector3.Lerp(this.startPosition, (Vector3)this.displacementDestination, displacementTranspose);
 			}
 			else {
 				newPosition = Vector3.Lerp(this.startPosition, (Vector3)this.displacementDestination, displacementTranspose);

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine;
@@ -209,7 +210,8 @@ public class Component : Object
 	public T[] GetComponents<T>() => go.GetComponents<T>();
 	public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
 	public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-	public T GetComponentInParent<T>() => go.CollectUp<T>(false).Find(c => true);
+	// Called on an inactive object, it finds nothing unless inactive ones are included.
+	public T GetComponentInParent<T>(bool includeInactive = false) => includeInactive || go.activeInHierarchy ? go.CollectUp<T>(includeInactive).Find(c => true) : default;
 	public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.CollectUp<T>(includeInactive).ToArray();
 
 	public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
@@ -311,10 +313,17 @@ public class MonoBehaviour : Behaviour
 		if (routine != null) routine.done = true;
 	}
 
-	// Stops only coroutines started by that name; none are ever started by name, so it stops nothing.
-	public void StopCoroutine(string methodName)
+	// By name: the method of this script, with one argument or none, which StopCoroutine(name) can stop.
+	public Coroutine StartCoroutine(string methodName, object value = null)
 	{
+		var method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		var c = StartCoroutine((IEnumerator)method.Invoke(this, value == null ? null : new[] { value }));
+		if (c != null) c.methodName = methodName;
+		return c;
 	}
+
+	// Stops only coroutines started by that name.
+	public void StopCoroutine(string methodName) => EngineHost.coroutines.ForEach(c => c.done |= c.owner == (object)this && c.methodName == methodName);
 
 	public void StopAllCoroutines() => EngineHost.coroutines.ForEach(c => c.done |= c.owner == (object)this);
 

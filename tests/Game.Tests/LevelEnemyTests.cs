@@ -21,14 +21,23 @@ public class LevelEnemyTests
 		Player leo = null;
 		Enemy skeleton = null;
 		GroundTile[] row = null;
+		Transform eyes = null;
 		GameScenePlayLevelManager level = Play(() =>
 		{
 			row = Row(0, 4);
 			leo = Hero("PlayerLeo", row[0]);
 			skeleton = Foe("Skeleton", row[2], Biter("Skeleton"));
+			Enemy watcher = Foe("Watcher", Tile(-1, -1));
+			watcher.moveToPlayersInRange = false;
+			watcher.GetComponent<MovementHandler>().avatarObject.transform.rotation = Quaternion.Euler(0, 350, 0);
+			eyes = FirstScene.Child(watcher.gameObject, "Eyes").transform;
+			eyes.localPosition = Vector3.zero;
+			watcher.faceObjectsToPlayersInRange = new[] { new Enemy.FaceObjectsToPlayersInRange { target = eyes } };
 		});
 
 		Assert.True(RunUntil(() => skeleton.GetLeader() == leo, 3f));
+		// The watcher's model looks at 350 degrees, the hero lies at 45: 55 degrees apart, so its eyes turn.
+		Assert.True(RunUntil(() => Mathf.Abs(eyes.eulerAngles.y - 45) < 0.1f, 3f));
 		Assert.Equal(Enemy.Status.followingLeader, skeleton.status);
 		Assert.Contains(skeleton, leo.FocusedByEnemies());
 		Assert.True(RunUntil(() => skeleton.myMovementScript.groundTile == row[1], 3f));
@@ -38,6 +47,13 @@ public class LevelEnemyTests
 		Assert.False(leo.myMovementScript.alive);
 		Assert.True(level.gameOverManager.IsActive());
 		Assert.Equal("Leo-dead", level.gameOverManager.playerAvatar.sprite.name);
+
+		// The planner counts a step once, and snaps an off-grid position before its arrival check.
+		AutoMoveTowards plan = new AutoMoveTowards(row[3].groundPosition.position) { maxMovements = 2, normalizationMethod = skeleton.myMovementScript.adjustPosition };
+		plan.DoMovementStart(new AutoMoveTowards.MovementEvent());
+		Assert.True(plan.CanMove());
+		plan.CalculateMovementEvent(row[3].groundPosition.position + new Vector3(0.3f, 0, 0), row[3], 10, 5, 10, true, true, true, true, false);
+		Assert.True(plan.completed);
 	}
 
 	// Job 12
@@ -52,6 +68,7 @@ public class LevelEnemyTests
 			Hero("PlayerLeo", Tile(0, 0));
 			path = Row(0, 3, 6);
 			guard = Foe("Guard", path[1]);
+			guard.GetComponent<Character>().role = null;
 			EnemyPatrol patrol = guard.gameObject.AddComponent<EnemyPatrol>();
 			patrol.groundTileWaypoints.Add(new EnemyPatrol.Waypoint { groundTile = path[3] });
 			patrol.groundTileWaypoints.Add(new EnemyPatrol.Waypoint { groundTile = path[0], waitTime = 0.5f });
@@ -121,6 +138,7 @@ public class LevelEnemyTests
 			shrink.targetScaleX = shrink.targetScaleY = 0.5f;
 			shrink.targetScaleZ = 0;
 			shrink.shrinkTime = 0.1f;
+			shrink.gameObject.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
 		});
 		Run(0.5f);
 
@@ -136,6 +154,7 @@ public class LevelEnemyTests
 		Run(0.6f);
 		Assert.False(vanish.gameObject.activeSelf);
 		Assert.Equal(new Vector3(0.5f, 0.5f, 0).ToString(), shrink.transform.localScale.ToString());
+		Assert.Equal(4, shrink.GetComponent<BoxCollider>().size.y, 1);
 		Run(1f);
 		Assert.True(slime == null);
 	}

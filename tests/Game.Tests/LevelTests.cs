@@ -88,6 +88,21 @@ public class LevelTests
 		leo.gameObject.SetActive(true);
 		Run(0.2f);
 		Assert.Same(far, leo.myMovementScript.groundTile);
+
+		// Off the tile and about to step on again within two seconds: its floor checks stay on.
+		far.TriggerCharacterExit(leo.myCharacter);
+		Run(1f);
+		far.TriggerCharacterPreEnter(leo.myCharacter);
+		Run(1.5f);
+		Assert.True(far.surroundingTilesCheck.activeSelf);
+
+		// Landed, then lifted off before the landing is handed on: the lift-off stands.
+		leo.transform.position = row[0].groundPosition.position;
+		Contacts();
+		leo.transform.position = new Vector3(-200, 50, 0);
+		Contacts();
+		Run(0.2f);
+		Assert.Null(leo.myMovementScript.groundTile);
 	}
 
 	// Job 8
@@ -123,6 +138,15 @@ public class LevelTests
 		Assert.Same(leo, amy.GetLeader());
 		Assert.Same(amy, sam.GetLeader());
 
+		// Following switched off while a follow step waits for the physics: the step is dropped.
+		Place(leo, row[4]);
+		amy.FollowTheLeader();
+		amy.DisableFollowLeaders();
+		Run(0.1f);
+		Assert.Null(amy.myMovementScript.GetAutoMoveTowards());
+		Place(leo, row[2]);
+		amy.EnableFollowLeaders();
+
 		EngineHost.SetAxis("Horizontal", 1);
 		Assert.True(RunUntil(() => leo.transform.position.x == 40));
 		EngineHost.SetAxis("Horizontal", 0);
@@ -138,6 +162,11 @@ public class LevelTests
 		Assert.True(amy.myMovementScript.canUserMove);
 		Assert.False(leo.myMovementScript.canUserMove);
 		Assert.True(RunUntil(() => leo.getFirstLeader() == amy && sam.getFirstLeader() == amy, 2f));
+
+		// A follower given control leads, and the old first leader follows it.
+		Assert.True(sam.SetUserMove(true));
+		Assert.Equal(Player.Status.leader, sam.status);
+		Assert.Same(sam, amy.GetLeader());
 	}
 
 	// Job 10, then 15: the HUD shows the level and the heroes; a hero left behind dies when its slot counts down.

@@ -100,11 +100,18 @@ public class LevelTileTests
 		TileDamage spikes = null;
 		Trap trap = null;
 		Animator spikesAnimator = null;
+		int armed = 0;
 		Level(() =>
 		{
 			spikes = row[3].gameObject.AddComponent<TileDamage>();
 			spikes.activationCountdownTime = 0.3f;
 			spikes.activationCondition.Add(new TileDamage.TileDamageEventFilter());
+			spikes.deactivationCondition.Add(new TileDamage.TileDamageEventFilter { eventType = TileEvent.Type.exit });
+			TileDamage cycle = row[1].gameObject.AddComponent<TileDamage>();
+			cycle.autoActivationSequence = new TileDamage.AutoActivationSequence { offsetTime = 3, activateTime = 5, deactivateTime = 0.2f };
+			cycle.activationCountdownTime = 0.3f;
+			cycle.activationCondition.Add(new TileDamage.TileDamageEventFilter());
+			cycle.eventListeners.OnStatusActivating.AddListener(c => armed++);
 			spikes.hitCondition.Add(new TileDamage.TileDamageEventFilter());
 			spikes.damageType = Character.HealthDecrementType.hit;
 			spikes.damageAmount = 1;
@@ -130,6 +137,19 @@ public class LevelTileTests
 		Run(1.1f);
 		Assert.False(row[4].isVisible());
 		Assert.Equal(-150, row[4].transform.position.y, 1);
+
+		// Off, on and off a completed tile again: it stays completed.
+		Hop(-1, row[2]);
+		Hop(1, row[3]);
+		Hop(-1, row[2]);
+		Assert.Equal(TileDamage.Status.completed, spikes.status);
+
+		// A hero arms a self-timed tile early; its first timer, now stale, does not arm it again.
+		Hop(-1, row[1]);
+		Assert.Equal(1, armed);
+		Assert.True(RunUntil(() => row[1].damage.status == TileDamage.Status.waitingActivation, 1f));
+		Run(4.8f);
+		Assert.Equal(1, armed);
 	}
 
 	// Job 19
@@ -176,6 +196,7 @@ public class LevelTileTests
 		{
 			door = new GameObject("Door").AddComponent<DoorHandler>();
 			blade = FirstScene.Child(door.gameObject, "Blade").transform;
+			blade.localPosition = new Vector3(5, 0, 0);
 			door.blades = new[] { new DoorHandler.Blade { target = blade, openTranslate = new Vector3(0, 10, 0), closeTranslate = new Vector3(0, -10, 0) } };
 			door.OnOpenAudio = "door";
 			door.OnOpenComplete.AddListener(() => said.Add("opened"));
@@ -202,6 +223,7 @@ public class LevelTileTests
 		door.Open();
 		Run(0.5f);
 		Assert.True(blade.localPosition.y > 0 && blade.localPosition.y < 10);
+		Assert.Equal(5, blade.localPosition.x, 3);
 		Assert.True(RunUntil(() => said.Count == 1, 1f));
 		Assert.Equal(DoorHandler.Status.opened, door.status);
 		Assert.Equal(10, blade.localPosition.y, 3);
