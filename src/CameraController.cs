@@ -74,7 +74,11 @@ public class CameraController : MonoBehaviour {
   }
 
   public void SetTargetPosition(Vector3 position) {
+    if (targetCharacter != null) {
+      targetCharacter.SetIsCameraTarget(false);
+    }
     target = null;
+    targetCharacter = null;
     this.targetPosition = position;
     SetCameraPosition();
   }

@@ -329,6 +329,8 @@ public class DialogueManager : MonoBehaviour
         {
             return;
         }
+        Dialogue dialogue = currentDialogue;
+        DialogueTrigger dialogueTrigger = currentDialogueTrigger;
 
         // Callbacks run before timeScale is restored, so they still see the game paused.
         if (!currentDialogue.allowRepetition)
@@ -348,29 +350,33 @@ public class DialogueManager : MonoBehaviour
             Debug.LogWarning("Cannot disable dialog canvas");
         }
 
+        // Cleared before the callbacks so a dialogue started from one is not ended again by the
+        // check at StartDialogue.
+        currentDialogue = null;
+
         //Call onCompleteTrigger
-        if (currentDialogue.onCompleteTrigger != null)
+        if (dialogue.onCompleteTrigger != null)
         {
-            currentDialogue.onCompleteTrigger.Invoke(currentTileEvent);
+            dialogue.onCompleteTrigger.Invoke(currentTileEvent);
         }
 
         //Call callback function
-        if (currentDialogue.onCompleteCallback != null)
+        if (dialogue.onCompleteCallback != null)
         {
-            currentDialogue.onCompleteCallback.Invoke();
+            dialogue.onCompleteCallback.Invoke();
         }
 
-        //Force show player if there is a active player
-        GameManager.Instance.gameScenePlayLevelManager.gamePlayUIManager.DisplayIfPlayerActive();
-        
-        //Resume the game
-        Time.timeScale = 1;
+        // A dialogue started from a callback keeps the game paused and the HUD hidden.
+        if (currentDialogue == null)
+        {
+            //Force show player if there is a active player
+            GameManager.Instance.gameScenePlayLevelManager.gamePlayUIManager.DisplayIfPlayerActive();
 
-        GameManager.Instance.gameScenePlayLevelManager.achievementsEventsReceiver.OnDialogueEnded(currentDialogueTrigger);
-        
-        // Cleared last so a dialogue started from a callback is not ended again by the check at
-        // StartDialogue.
-        currentDialogue = null;
+            //Resume the game
+            Time.timeScale = 1;
+        }
+
+        GameManager.Instance.gameScenePlayLevelManager.achievementsEventsReceiver.OnDialogueEnded(dialogueTrigger);
     }
 
     /// <summary>

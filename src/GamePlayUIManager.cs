@@ -254,9 +254,8 @@ public class GamePlayUIManager : MonoBehaviour
 				{
 					if (!orderedActivePlayerSlots.Contains(playerslot))
 					{
-						// Compares the slot object's position with the player's world position,
-						// mixing UI and scene space.
-						float dist = Vector3.Distance(leaderPlayerSlot.gameObject.transform.position, playerslot.player.gameObject.transform.position);
+						// Compares the last chained player's world position with this player's.
+						float dist = Vector3.Distance(leaderPlayerSlot.player.gameObject.transform.position, playerslot.player.gameObject.transform.position);
 						if (dist < minDist)
 						{
 							minDist = dist;

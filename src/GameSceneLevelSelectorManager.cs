@@ -97,6 +97,7 @@ public class GameSceneLevelSelectorManager : GameSceneManager {
         if (Input.GetMouseButtonDown(0) && Input.touchCount <= 1) {
           isMouseDown = true;
           startDrag = Input.mousePosition; // Save the starting point of the drag
+          startDragCameraPosition = mapObject.transform.position;
           // Starting at infinity makes the first distance check from lastDragPosition always
           // exceed 5, so the first real movement always drags.
           lastDragPosition = Vector3.positiveInfinity;
@@ -212,10 +213,10 @@ public class GameSceneLevelSelectorManager : GameSceneManager {
     Vector3 worldStartPoint = Camera.main.ScreenToWorldPoint(new Vector3(startDragMousePosition.x, startDragMousePosition.y, 0));
     Vector3 worldCurrentPoint = Camera.main.ScreenToWorldPoint(new Vector3(currentDragMousePosition.x, currentDragMousePosition.y, 0));
     // The offset is always measured from the original press point, not the previous frame, and is
-    // added to the current map position.
+    // added to the map position at the press.
     Vector3 newPosition = worldCurrentPoint - worldStartPoint;
     // Only the glide target is clamped; the map moves there gradually in Update.
-    mapPosition = ClampPosition(mapObject.transform.position + newPosition);
+    mapPosition = ClampPosition(startDragCameraPosition + newPosition);
     this.isMapSet = false;
   }
 
@@ -248,7 +249,7 @@ public class GameSceneLevelSelectorManager : GameSceneManager {
       Vector3 worldMousePosition = Camera.main.ScreenToWorldPoint(new Vector3(mousePosition.x, mousePosition.y, 0));
       // The clamp is applied before the sign flip, so the result lies in [-maxX, -minX] by [-maxY,
       // -minY].
-      mapPosition = -ClampPosition(worldMousePosition);
+      mapPosition = -ClampPosition(worldMousePosition - mapObject.transform.position);
       mapPosition.z = 0;
       this.isMapSet = false;
     }

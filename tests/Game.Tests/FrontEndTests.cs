@@ -453,6 +453,22 @@ public class FrontEndTests
 		Assert.True(map.mapObject.transform.position == atLimit);
 		EngineHost.SetTouches();
 
+		// A drag 60 px down and back to 12 px below, 6 px a frame: the map ends within the glide's 1 unit of 12 px lower.
+		for (int i = 0; i <= 18; i++)
+		{
+			EngineHost.SetMouse(new Vector3(400f, 300f - 6 * Mathf.Min(i, 20 - i), 0f), true);
+			EngineHost.Frame();
+		}
+		EngineHost.SetMouse(new Vector3(400f, 288f, 0f), false);
+		EngineHost.Run(2f);
+		Assert.InRange(map.mapObject.transform.position.y, atLimit.y - 0.34f - 1f, atLimit.y - 0.34f + 1f);
+
+		// A tap on empty ground at (-1.7, -1.7), map point (0.3, 0.3), glides the shifted map to centre it.
+		map.mapObject.transform.position = new Vector3(-2f, -2f, 0f);
+		Tap(new Vector3(340f, 240f, 0f));
+		EngineHost.Run(2f);
+		Assert.True(Vector3.Distance(new Vector3(-0.3f, -0.3f, 0f), map.mapObject.transform.position) < 1f);
+
 		map.BackToMenu();
 		Assert.True(EngineHost.RunUntil(() => ActiveScene() == "MainMenu", 2f));
 	}

@@ -185,5 +185,11 @@ public class LevelTests
 		Place(sam, row[4]);
 		Run(1f);
 		Assert.Equal(behindSam, camera.position);
+
+		// A fixed point set after the dead Sam: the camera glides there and Sam loses the flag.
+		level.mainCamera.SetTargetPosition(far.transform.position);
+		Run(3f);
+		Assert.False(sam.myCharacter.isCameraTarget);
+		Assert.True(Vector3.Distance(far.transform.position + new Vector3(0, 0, -600), camera.position) < 0.1f);
 	}
 }

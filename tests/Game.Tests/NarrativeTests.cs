@@ -294,6 +294,13 @@ public class NarrativeTests
 		repeat.TriggerStartDialogue(step);
 		Assert.True(dialogues.IsDialogueEnabled());
 		dialogues.SkipDialogue();
+		// A dialogue started from the callback stays shown, paused, with the HUD hidden.
+		repeat.TriggerStartDialogue(step, () => repeat.TriggerStartDialogue(step));
+		dialogues.SkipDialogue();
+		Assert.Same(repeat.dialogue, dialogues.currentDialogue);
+		Assert.Equal((true, 0f, false), (dialogues.IsDialogueEnabled(), Time.timeScale, level.gamePlayUIManager.graphicsObject.activeSelf));
+		dialogues.SkipDialogue();
+		Assert.Equal(1f, Time.timeScale);
 
 		int lines = 0;
 		once.dialogue.lines[1].onCompleteTrigger.AddListener(e => lines++);
