@@ -107,11 +107,6 @@ public class LevelTileTests
 			spikes.activationCountdownTime = 0.3f;
 			spikes.activationCondition.Add(new TileDamage.TileDamageEventFilter());
 			spikes.deactivationCondition.Add(new TileDamage.TileDamageEventFilter { eventType = TileEvent.Type.exit });
-			TileDamage cycle = row[1].gameObject.AddComponent<TileDamage>();
-			cycle.autoActivationSequence = new TileDamage.AutoActivationSequence { offsetTime = 3, activateTime = 5, deactivateTime = 0.2f };
-			cycle.activationCountdownTime = 0.3f;
-			cycle.activationCondition.Add(new TileDamage.TileDamageEventFilter());
-			cycle.eventListeners.OnStatusActivating.AddListener(c => armed++);
 			spikes.hitCondition.Add(new TileDamage.TileDamageEventFilter());
 			spikes.damageType = Character.HealthDecrementType.hit;
 			spikes.damageAmount = 1;
@@ -119,6 +114,11 @@ public class LevelTileTests
 			spikesAnimator.parameterNames.Add("TileDamageChange");
 			trap = FirstScene.Child<Trap>(row[4].gameObject, "Trap");
 			row[4].gameObject.AddComponent<TileDamage>().status = TileDamage.Status.disabled;
+			TileDamage cycle = row[1].gameObject.AddComponent<TileDamage>();
+			cycle.autoActivationSequence = new TileDamage.AutoActivationSequence { offsetTime = 3, activateTime = 5, deactivateTime = 0.2f };
+			cycle.activationCountdownTime = 0.3f;
+			cycle.activationCondition.Add(new TileDamage.TileDamageEventFilter());
+			cycle.eventListeners.OnStatusActivating.AddListener(c => armed++);
 		}, 2);
 		Run(0.3f);
 		Assert.Equal(TileDamage.Status.waitingActivation, spikes.status);
