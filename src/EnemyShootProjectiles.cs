@@ -191,7 +191,7 @@ public class EnemyShootProjectiles : CharacterBehaviour {
 		}
 		poolInitialized = true;
 		for( int n = 0 ; n < this.poolSize ; n++ ) {
-			Projectile projectile = GameObject.Instantiate( prefabProjectileObject, shootPoint.transform.position, shootPoint.transform.rotation ) as Projectile;
+			Projectile projectile = GameObject.Instantiate( prefabProjectileObject, shootPoint.transform.position, shootPoint.transform.rotation );
 			projectile.gameObject.name = this.gameObject.name+"-proj-"+n;
 			projectile.gameObject.SetActive( false );
 			projectiles.Add( projectile );

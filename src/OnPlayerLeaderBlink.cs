@@ -37,7 +37,7 @@ public class OnPlayerLeaderBlink : MonoBehaviour {
 	public void OnPlayerLeader() {
 		if( !this.isActiveAndEnabled ) { return; }
 		
-		meshRenderers = (MeshRenderer[]) this.GetComponentsInChildren<MeshRenderer>();
+		meshRenderers = this.GetComponentsInChildren<MeshRenderer>();
 		// Each call starts another repeat, so triggering during a blink makes Blink run more often
 		// until MarkAsCompleted cancels all of them.
 		this.InvokeRepeating("Blink", timeStart, blinkTime);

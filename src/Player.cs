@@ -97,7 +97,7 @@ public class Player : MonoBehaviour
 	{
 		Destroy(movementColliders);
 		myMovementScript.ResetCollisions();
-		movementColliders = GameObject.Instantiate(prefabMovementColliders, transform.position, transform.rotation, transform) as GameObject;
+		movementColliders = GameObject.Instantiate(prefabMovementColliders, transform.position, transform.rotation, transform);
 
 		MovementCollider[] simpleColliders = movementColliders.GetComponentsInChildren<MovementCollider>();
 		foreach (MovementCollider simpleCollider in simpleColliders)
@@ -156,7 +156,7 @@ public class Player : MonoBehaviour
 		{
 			InitializeMovementColliders();
 			// -------------------------------------
-			GameObject playerStatusGO = GameObject.Instantiate(prefabPlayerStatus, playerStatusPlaceholder.transform.position, playerStatusPlaceholder.transform.rotation, playerStatusPlaceholder.transform) as GameObject;
+			GameObject playerStatusGO = GameObject.Instantiate(prefabPlayerStatus, playerStatusPlaceholder.transform.position, playerStatusPlaceholder.transform.rotation, playerStatusPlaceholder.transform);
 			statusIconsAnimator = playerStatusGO.GetComponentInChildren<Animator>();
 		}
 
