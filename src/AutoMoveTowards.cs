@@ -586,7 +586,6 @@ public class AutoMoveTowards {
 		foreach(KeyValuePair<float,MovementHandler.Movement> possibleMovementSorted in possibleMovementsSorted)
 		{
 			MovementHandler.Movement movement = possibleMovementSorted.Value;
-			float movementScore = possibleMovementSorted.Key;
 
 			Vector3 x = currentPosition;
 

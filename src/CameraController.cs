@@ -60,7 +60,7 @@ public class CameraController : MonoBehaviour {
         // The next line has been modified to fix the problem by using the method signature including the `deltaTime` param
         // The next url with extended info about it:
         // https://answers.unity.com/questions/1100604/why-is-time-suppressed-from-affecting-velocityv.html
-        Vector3 newPosition = Vector3.SmoothDamp(
+        transform.position = Vector3.SmoothDamp(
           transform.position, 
           targetCameraPosition, 
           ref this.velocity, 
@@ -68,7 +68,6 @@ public class CameraController : MonoBehaviour {
           Mathf.Infinity,
           Time.unscaledDeltaTime
         );
-        transform.position = newPosition;
       }
     }
   }
@@ -121,8 +120,6 @@ public class CameraController : MonoBehaviour {
     } else {
       return;
     }
-    Vector3 eulerRotation = transform.rotation.eulerAngles;
-
     // The camera sits zoom units back along its own backward axis from the reference point.
     this.rayToCamera = new Ray(refPosition, transform.TransformDirection(Vector3.back));
     this.cameraZoom = zoom;

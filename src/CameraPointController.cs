@@ -20,7 +20,6 @@ public class CameraPointController : MonoBehaviour {
 	void LateUpdate() {
     // Without a target point set, the camera never moves here.
     if (targetPoint.HasValue && !this.isCameraSet) {
-      Vector3 targetCameraPosition = cameraPosition;
       float distance = Vector3.Distance(transform.position, cameraPosition);
       
       if (distance <= 1.0f) {
@@ -29,9 +28,7 @@ public class CameraPointController : MonoBehaviour {
 
       // The fixed timestep gives a constant fraction per frame: with speed 1 and 0.02 that is 2%
       // of the remaining gap.
-      Vector3 newPosition = Vector3.Lerp(transform.position, targetCameraPosition, speed * Time.fixedDeltaTime);
-
-      transform.position = newPosition;
+      transform.position = Vector3.Lerp(transform.position, cameraPosition, speed * Time.fixedDeltaTime);
     }
 	}
 
@@ -84,8 +81,6 @@ public class CameraPointController : MonoBehaviour {
     if (!this.targetPoint.HasValue) {
       return;
     }
-    Vector3 eulerRotation = transform.rotation.eulerAngles;
-
     GetComponent<Camera>().orthographicSize = zoom;
     cameraPosition = this.targetPoint.Value;
     if (withTransition) {

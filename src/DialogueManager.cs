@@ -227,8 +227,7 @@ public class DialogueManager : MonoBehaviour
     {
         // A false result means the click only finished typing the current line, so the line does
         // not advance.
-        bool ok = EndSentence(false);
-        if (!ok)
+        if (!EndSentence(false))
         {
             return;
         }

@@ -208,9 +208,7 @@ public class Enemy : MonoBehaviour {
 		Transform aPlayerTransform = leader.transform;
 		Vector3 direction = aPlayerTransform.position - myTransform.position;
 		direction.y = 0;
-		Quaternion rotation = Quaternion.LookRotation(direction);
-
-		modelRotationDestination = rotation;
+		modelRotationDestination = Quaternion.LookRotation(direction);
 	}
 	
 	public void ModelRotationReset() {

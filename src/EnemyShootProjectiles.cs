@@ -215,8 +215,7 @@ public class EnemyShootProjectiles : CharacterBehaviour {
 		}
 
 		if( shoot ) {
-			bool done = Shoot();
-			if( done ) {
+			if( Shoot() ) {
 			 	numberOfAutoShoots++;
 			 	// The pause sets shootTime in the future, so the gap becomes autoWaitTime plus
 			 	// autoShootRate.

@@ -113,10 +113,9 @@ public class GameSceneLevelSelectorManager : GameSceneManager {
           lastDragPosition = Input.mousePosition;
         }
 
-        Vector3 finalDragStart = startDrag;
         if (Input.GetMouseButtonUp(0)) {
           isMouseDown = false;
-          dragFromStart = Vector3.Distance(finalDragStart, Input.mousePosition);
+          dragFromStart = Vector3.Distance(startDrag, Input.mousePosition);
           // A release within 5 pixels of the press counts as a tap; anything farther was a drag
           // and selects nothing.
           if (dragFromStart <= 5) {
@@ -134,8 +133,7 @@ public class GameSceneLevelSelectorManager : GameSceneManager {
       }
       // This uses the fixed timestep, not the frame delta, so the fraction per frame stays
       // constant: 5 times 0.02 moves 10% of the remaining gap each frame.
-      Vector3 newPosition = Vector3.Lerp(mapObject.transform.position, mapPosition, 5f * Time.fixedDeltaTime);
-      mapObject.transform.position = newPosition;
+      mapObject.transform.position = Vector3.Lerp(mapObject.transform.position, mapPosition, 5f * Time.fixedDeltaTime);
     }
   }
 

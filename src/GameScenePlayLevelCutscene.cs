@@ -56,11 +56,10 @@ public class GameScenePlayLevelCutscene : MonoBehaviour
         {
                 // Builds an enter event with no source; a null character or tile gives a null
                 // object in that slot.
-                TileEvent tileEvent = new TileEvent(
+                return new TileEvent(
                         null, 
                         TileEvent.Type.enter,  
                         (groundTile != null ? groundTile.gameObject : null),
                         (character != null ? character.gameObject : null));
-                return tileEvent;
         }
 }

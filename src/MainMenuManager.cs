@@ -67,23 +67,17 @@ public class MainMenuManager : GameSceneManager
 
         public void SelrivoWeb()
         {
-                string url = GameManager.Instance.GetLocalizedMJUrl();
-
-                this.OpenUrl(url);
+                this.OpenUrl(GameManager.Instance.GetLocalizedMJUrl());
         }
 
         public void AppleStore()
         {
-                string url = GameManager.Instance.urlAppleStore;
-
-                this.OpenUrl(url);
+                this.OpenUrl(GameManager.Instance.urlAppleStore);
         }
 
         public void GoogleStore()
         {
-                string url = GameManager.Instance.urlGooglePlay;
-
-                this.OpenUrl(url);
+                this.OpenUrl(GameManager.Instance.urlGooglePlay);
         }
 
         protected void Initialize()
@@ -135,9 +129,7 @@ public class MainMenuManager : GameSceneManager
 
         public void ShowMJLogin()
         {
-                LeChuckAPI.LeChuckAPI lechuck = GameManager.Instance.lechuck;
-
-                lechuck.api.login();
+                GameManager.Instance.lechuck.api.login();
         }
 
         [System.Serializable]

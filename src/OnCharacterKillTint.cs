@@ -21,14 +21,12 @@ public class OnCharacterKillTint : OnCharacterKillBehaviour {
 	}
 
 	protected void TintOn(){
-		int i = 0;
 		tintOffColor.Clear();
 		foreach(MeshRenderer meshRenderer in meshRenderers){
 			// Reading material gives each renderer its own instance, so shared materials keep
 			// their colour. Colours are stored in renderer order for TintOff.
 			tintOffColor.Add(meshRenderer.material.color);
 			meshRenderer.material.color = tintColor;
-			i++;
 		}
 	}
 

@@ -35,7 +35,6 @@ public class PositionSwitcher : MonoBehaviour
             if (ticksPerFrame <= currentTick)
             {
                 currentTick = 0;
-                var position = transform.position;
                 targetTransform.position += positiveDisplacement;
                 positiveDisplacement = -positiveDisplacement;
             }
