@@ -329,13 +329,13 @@ public class AutoMoveTowards {
 		// unique, hence the nudge loop below.
 		SortedList<float,MovementHandler.Movement> possibleMovementsSorted = new SortedList<float, MovementHandler.Movement>();
 
-		// The enum includes none, which never sets x, so it is dropped by the position check
-		// below.
+		// The enum includes none, which never sets nextPosition, so it is dropped by the position
+		// check below.
 		foreach(MovementHandler.Movement movement in movementTypes){
 
 			float movementScore = 0;
 
-			Vector3 x = currentPosition;
+			Vector3 nextPosition = currentPosition;
 			GroundTile nextTile = null;
 			bool recentlyVisiteDTile = false;
 			float heightDiff = 0;
@@ -343,13 +343,13 @@ public class AutoMoveTowards {
 			#region Check tile availability
 
 			// A direction is possible only if allowed, present and unlocked, and either undamaged
-			// or the character is invulnerable. Otherwise x stays at currentPosition.
+			// or the character is invulnerable. Otherwise nextPosition stays at currentPosition.
 			if(movement == MovementHandler.Movement.right){
 				if(canGoRight && currentTile.surroundingTiles.right != null && !currentTile.surroundingTiles.right.isLocked()) {
 
 					if (!currentTile.surroundingTiles.right.hasActiveDamage () || isInvulnerable)
 					{
-						x.x += boxSize;
+						nextPosition.x += boxSize;
 						nextTile = currentTile.surroundingTiles.right;
 						possibleMovements++;
 					}
@@ -366,7 +366,7 @@ public class AutoMoveTowards {
 
 					if (!currentTile.surroundingTiles.left.hasActiveDamage () || isInvulnerable)
 					{
-						x.x -= boxSize;
+						nextPosition.x -= boxSize;
 						nextTile = currentTile.surroundingTiles.left;
 						possibleMovements++;
 					}
@@ -383,7 +383,7 @@ public class AutoMoveTowards {
 
 					if (!currentTile.surroundingTiles.front.hasActiveDamage () || isInvulnerable)
 					{
-						x.z += boxSize;
+						nextPosition.z += boxSize;
 						nextTile = currentTile.surroundingTiles.front;
 						possibleMovements++;
 					}
@@ -400,7 +400,7 @@ public class AutoMoveTowards {
 
 					if (!currentTile.surroundingTiles.back.hasActiveDamage () || isInvulnerable)
 					{
-						x.z -= boxSize;
+						nextPosition.z -= boxSize;
 						nextTile = currentTile.surroundingTiles.back;
 						possibleMovements++;
 					}
@@ -434,13 +434,13 @@ public class AutoMoveTowards {
 
 			// Base score is the distance to destination plus up to 0.0004 of random jitter, which
 			// separates equal distances.
-			if (currentPosition.x != x.x || currentPosition.z != x.z)
+			if (currentPosition.x != nextPosition.x || currentPosition.z != nextPosition.z)
 			{
 
 				// Higher score is worse, lower is better
 
-				float xDistance = Vector3.Distance (x, destination) + UnityEngine.Random.Range (0f, 0.0004f);
-				movementScore = xDistance;
+				float distanceToDestination = Vector3.Distance (nextPosition, destination) + UnityEngine.Random.Range (0f, 0.0004f);
+				movementScore = distanceToDestination;
 
 				#region Nexttile to positon offset
 
@@ -508,7 +508,7 @@ public class AutoMoveTowards {
 					}
 
 					MovementEvent madeMovement = movementsMade[id];
-					if (madeMovement.origin.ToString() == x.ToString())
+					if (madeMovement.origin.ToString() == nextPosition.ToString())
 					{
 						recentlyVisiteDTile = true;
 
@@ -533,11 +533,11 @@ public class AutoMoveTowards {
 					float referenceDifficulty = 0;
 
 					for (int i2 = 0; i2 < referencePositions.Count; i2++) {
-						float distanceToPosition = (Vector3.Distance (x, referencePositions [i2]) + UnityEngine.Random.Range (0f, 0.0004f)) / (i2 + 1);
+						float distanceToPosition = (Vector3.Distance (nextPosition, referencePositions [i2]) + UnityEngine.Random.Range (0f, 0.0004f)) / (i2 + 1);
 						referenceDifficulty += distanceToPosition;
 
 						// Try keeping in the same height too
-						referenceDifficulty += Math.Abs (x.y - referencePositions [i2].y) / 2;
+						referenceDifficulty += Math.Abs (nextPosition.y - referencePositions [i2].y) / 2;
 					}
 
 					movementScore += (referenceDifficulty / referencePositions.Count) / 2;
@@ -546,7 +546,7 @@ public class AutoMoveTowards {
 				#endregion
 
 				if(debug)
-					Debug.Log("movement "+movement+" / Distance to destPosition "+xDistance+" / "+((recentlyVisiteDTile) ? "recently visited":"not recently visited")+" / Height difference to tile "+heightDiff+" / SCORE: "+movementScore);
+					Debug.Log("movement "+movement+" / Distance to destPosition "+distanceToDestination+" / "+((recentlyVisiteDTile) ? "recently visited":"not recently visited")+" / Height difference to tile "+heightDiff+" / SCORE: "+movementScore);
 
 				// SortedList rejects duplicate keys. The 0.0001 nudge keeps both, with the later
 				// one ranked just behind.
@@ -587,22 +587,22 @@ public class AutoMoveTowards {
 		{
 			MovementHandler.Movement movement = possibleMovementSorted.Value;
 
-			Vector3 x = currentPosition;
+			Vector3 nextPosition = currentPosition;
 
 			if(movement == MovementHandler.Movement.right)
-				x.x += boxSize;
+				nextPosition.x += boxSize;
 			if(movement == MovementHandler.Movement.left)
-				x.x -= boxSize;
+				nextPosition.x -= boxSize;
 			if(movement == MovementHandler.Movement.front)
-				x.z += boxSize;
+				nextPosition.z += boxSize;
 			if(movement == MovementHandler.Movement.back)
-				x.z -= boxSize;
+				nextPosition.z -= boxSize;
 
-			if (currentPosition.x != x.x || currentPosition.z != x.z)
+			if (currentPosition.x != nextPosition.x || currentPosition.z != nextPosition.z)
 			{
 
 				// Normalized so it matches destination and later movementsMap keys.
-				movementEvent.position = (normalizationMethod != null) ? normalizationMethod(x) : x;
+				movementEvent.position = (normalizationMethod != null) ? normalizationMethod(nextPosition) : nextPosition;
 				movementEvent.movement = movement;
 
 				if (currentTile != null)

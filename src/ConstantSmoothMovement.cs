@@ -61,26 +61,26 @@ public class ConstantSmoothMovement : MonoBehaviour
     {
         if (displacementDestination != null)
         {
-            var time = 1f;
+            var progress = 1f;
             // A displacementTime of zero or less jumps straight to the destination in one frame.
             if (displacementTime > 0)
             {
-                time = ((Time.time - startMovementTime) / displacementTime);
+                progress = ((Time.time - startMovementTime) / displacementTime);
             }
 
-            if (time > 1)
+            if (progress > 1)
             {
-                time = 1;
+                progress = 1;
             }
 
             if (smoothStep)
             {
-                time = Mathf.SmoothStep(0f, 1f, time);
+                progress = Mathf.SmoothStep(0f, 1f, progress);
             }
 
-            targetTransform.localPosition = Vector3.Lerp(startPosition, (Vector3)displacementDestination, time);
+            targetTransform.localPosition = Vector3.Lerp(startPosition, (Vector3)displacementDestination, progress);
 
-            if (time >= 1)
+            if (progress >= 1)
             {
                 displacementDestination = null;
                 destinationReached = true;

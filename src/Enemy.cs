@@ -520,7 +520,7 @@ public class Enemy : MonoBehaviour {
 				// The nearest qualifying player wins. Ties keep the player found first in
 				// allPlayers.
 				float nearestPlayersDistance = Mathf.Infinity;
-				Player nearestPlayersTransform = null;
+				Player nearestPlayer = null;
 				foreach (Player player in allPlayers) {
 					if (player != this && player.myCharacter.isAlive() && player.gameObject.activeInHierarchy) {
 						float distance = Vector3.Distance(gameObject.transform.position, player.gameObject.transform.position);
@@ -534,7 +534,7 @@ public class Enemy : MonoBehaviour {
 						if (distance <= maxDistanceToFollowGood && distance < nearestPlayersDistance) {
 							if (Mathf.Abs(gameObject.transform.position.y - player.gameObject.transform.position.y) <= maxHeightToFollow) {
 								nearestPlayersDistance = distance;
-								nearestPlayersTransform = player;
+								nearestPlayer = player;
 							}
 						}
 					}
@@ -542,8 +542,8 @@ public class Enemy : MonoBehaviour {
 				
 				// The leader only changes when a different player is nearer, so the same leader is
 				// not re-set every tick.
-				if (nearestPlayersTransform != null && nearestPlayersTransform != leader) {
-					SetLeader(nearestPlayersTransform);
+				if (nearestPlayer != null && nearestPlayer != leader) {
+					SetLeader(nearestPlayer);
 				}
 			}
 		} else {

@@ -16,7 +16,7 @@ public class GameSceneLevelSelectorManager : GameSceneManager {
   bool isMouseDown;
   private Vector3 startDrag;
   private Vector3 lastDragPosition;
-  private Vector3 startDragCameraPosition;
+  private Vector3 startDragMapPosition;
   public GameObject mapObject;
   public SpriteRenderer mapBG;
   
@@ -97,7 +97,7 @@ public class GameSceneLevelSelectorManager : GameSceneManager {
         if (Input.GetMouseButtonDown(0) && Input.touchCount <= 1) {
           isMouseDown = true;
           startDrag = Input.mousePosition; // Save the starting point of the drag
-          startDragCameraPosition = mapObject.transform.position;
+          startDragMapPosition = mapObject.transform.position;
           // Starting at infinity makes the first distance check from lastDragPosition always
           // exceed 5, so the first real movement always drags.
           lastDragPosition = Vector3.positiveInfinity;
@@ -212,9 +212,9 @@ public class GameSceneLevelSelectorManager : GameSceneManager {
     Vector3 worldCurrentPoint = Camera.main.ScreenToWorldPoint(new Vector3(currentDragMousePosition.x, currentDragMousePosition.y, 0));
     // The offset is always measured from the original press point, not the previous frame, and is
     // added to the map position at the press.
-    Vector3 newPosition = worldCurrentPoint - worldStartPoint;
+    Vector3 dragOffset = worldCurrentPoint - worldStartPoint;
     // Only the glide target is clamped; the map moves there gradually in Update.
-    mapPosition = ClampPosition(startDragCameraPosition + newPosition);
+    mapPosition = ClampPosition(startDragMapPosition + dragOffset);
     this.isMapSet = false;
   }
 

@@ -332,9 +332,9 @@ public class Player : MonoBehaviour
 	public bool HealthDecrementByLostTime()
 	{
 		// Large enough to empty any health value, so the time-lost damage always kills.
-		int dragDamageAmount = 9999999;
-		Character.HealthDecrementType dragDamageType = Character.HealthDecrementType.timeLost;
-		return myCharacter.HealthDecrement(new Character.HealthDecrementOperation(dragDamageAmount, dragDamageType));
+		int lostTimeDamageAmount = 9999999;
+		Character.HealthDecrementType lostTimeDamageType = Character.HealthDecrementType.timeLost;
+		return myCharacter.HealthDecrement(new Character.HealthDecrementOperation(lostTimeDamageAmount, lostTimeDamageType));
 	}
 
 	public bool HealthDecrement(int amount, Character.HealthDecrementType operationType, Enemy enemyWhoCausedIt)
@@ -807,7 +807,7 @@ public class Player : MonoBehaviour
 		if (debugQueue) Debug.Log("Adding " + myCharacter.uid + " by proximity...");
 		List<Player> playersQueue = leaderPlayer.GetPlayersQueue();
 		Player nearestPlayer = leaderPlayer;
-		float nearestPlayerfloat = 100000000000;
+		float nearestPlayerDistance = 100000000000;
 		if (playersQueue.Count == 1)
 		{
 			if (debugQueue) Debug.Log("Only 1 element in queue");
@@ -819,10 +819,10 @@ public class Player : MonoBehaviour
 			{
 				float distance = Vector3.Distance(transform.position, queuePlayer.myMovementScript.avatarObjectBackTransform.position);
 				if (debugQueue) Debug.Log("Distance to " + queuePlayer.myCharacter.uid + " (" + queuePlayer.myMovementScript.avatarObjectBackTransform.position + "): " + distance);
-				if (distance < nearestPlayerfloat)
+				if (distance < nearestPlayerDistance)
 				{
 					nearestPlayer = queuePlayer;
-					nearestPlayerfloat = distance;
+					nearestPlayerDistance = distance;
 				}
 			}
 		}

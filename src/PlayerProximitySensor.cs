@@ -85,12 +85,12 @@ public class PlayerProximitySensor : MonoBehaviour {
 			// When every player is checked, the sensor is on while any of them is in range.
 			bool isChecked = false;
 			bool inRange = false;
-			foreach(Player character in this.playLevelManager.allPlayers) {
+			foreach(Player player in this.playLevelManager.allPlayers) {
 			
-				if(!this.onlyCheckLeader || character.status==Player.Status.leader) {
+				if(!this.onlyCheckLeader || player.status==Player.Status.leader) {
 
 					isChecked = true;
-					float distance = Mathf.Abs(Vector3.Distance(this.referencePoint.transform.position, character.gameObject.transform.position));
+					float distance = Mathf.Abs(Vector3.Distance(this.referencePoint.transform.position, player.gameObject.transform.position));
 					if(distance<=this.maxDistance) {
 						inRange = true;
 					}
