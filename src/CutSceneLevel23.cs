@@ -76,8 +76,8 @@ public class CutSceneLevel23 : GameScenePlayLevelCutscene
         leo.myMovementScript.canAutoMove = true;
         leo.status = Player.Status.auto;
 
-        // Sam is enabled one frame window after disabling the active player, so control ends up
-        // with Sam whichever character triggered it.
+        // Sam is enabled 0.1 s of game time after disabling the active player, so control ends
+        // up with Sam whichever character triggered it.
         yield return new WaitForSeconds(0.1f);
         gameScenePlayLevelManager.EnablePlayer("PlayerSam");
         yield return null;

@@ -56,8 +56,8 @@ public class CutSceneLevel25 : GameScenePlayLevelCutscene
         ZoneNecromancerHover.gameObject.SetActive(true);
         // Lifted 65 units so the necromancer can be heard falling into place as the scene opens.
         ZoneNecromancerHover.charEnemy.gameObject.transform.Translate(Vector3.up*65f);
-        // otherGameObjects[3] of the hover zone serves as the camera focus for every necromancer
-        // shot in this script.
+        // otherGameObjects[3] of the hover zone serves as the camera focus for most necromancer
+        // shots in this script.
         cameraController.SetTarget(ZoneNecromancerHover.otherGameObjects[3], false);
         ZoneNecromancerHover.charEnemy.PlayAudioFall();
         yield return new WaitForSeconds(1f);
@@ -83,7 +83,7 @@ public class CutSceneLevel25 : GameScenePlayLevelCutscene
 
     /// <summary>
     /// Indices 0, 1 and 2 of the hover zone's otherGameObjects are the three totems. The blue totem
-    /// switches off index 0, the green totem index 2 and the pink totem index 1, so the pairing
+    /// switches off index 0, the pink totem index 2 and the green totem index 1, so the pairing
     /// differs from the order in which they were lit.
     /// </summary>
     IEnumerator SwitchOnTotems(bool skipMode)
@@ -113,7 +113,7 @@ public class CutSceneLevel25 : GameScenePlayLevelCutscene
         else
         {
             // The retry path keeps the same order but shortens the gaps to 0.25 s and skips
-            // dialogue, reaching Leo in 1.25 s instead of 4 s.
+            // dialogue, reaching Leo in 1.25 s instead of 3 s and a dialogue.
             yield return new WaitForSeconds(0.25f);
             ZoneNecromancerHover.otherGameObjects[0].GetComponent<SwitchOnOffHandler>().SwitchOn();
             yield return new WaitForSeconds(0.25f);

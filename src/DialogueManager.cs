@@ -86,8 +86,7 @@ public class DialogueManager : MonoBehaviour
     {
         //Set default current roles from current tileevent
         currentDialogueVars = new Dictionary<string, string>();
-        // Builds the keys $character_name, $player1_uid and so on; duplicate role keys throw in
-        // Add.
+        // Builds the keys $character_name, $player1_uid and so on.
         foreach (KeyValuePair<string, CharacterRole> item in currentCharacterRoles)
         {
             string key = item.Key;

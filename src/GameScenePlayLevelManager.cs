@@ -256,7 +256,7 @@ public class GameScenePlayLevelManager : GameSceneManager
             logWarning("PLAYER " + playerName + " not found or not active");
         }
 
-        // Runs whatever the outcome; returns at once when no player became active.
+        // Runs whatever the outcome; returns at once when no player of that name was found.
         CheckAllPlayersForLeaderByProximity();
     }
 

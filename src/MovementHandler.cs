@@ -631,8 +631,8 @@ public class MovementHandler : MonoBehaviour
         {
             character.audioStep.Play();
         }
-        // Measured after the jump offset is applied, but startMarker was taken before it, so this
-        // is the flat cell distance (boxSize for a single step).
+        // Measured after the jump offset is applied, but startMarker was taken before it, so the
+        // jump is not counted (boxSize for a single step on level ground).
         journeyLength = Vector3.Distance(startMarker, endMarker);
 
         if (debug)
@@ -708,7 +708,8 @@ public class MovementHandler : MonoBehaviour
 
     public void OnCharacterHealthKill(Character.HealthDecrementOperation operation)
     {
-        // Any auto-move is cancelled on every damage event, even when the character survives it.
+        // Any auto-move is cancelled whenever this message arrives, even while the character is
+        // still alive.
         SetAutoMoveTowards(null);
 
         if (!character.isAlive())

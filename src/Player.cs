@@ -923,8 +923,8 @@ public class Player : MonoBehaviour
 
 	/// <summary>
 	/// Returns false when already within half a box of the leader's back on the horizontal plane,
-	/// or when another live queue member ahead of this player sits within one box, so the follower
-	/// does not push into the line.
+	/// or when another live queue member ahead of this player sits within one box while the
+	/// leader's back is farther than one box, so the follower does not push into the line.
 	/// </summary>
 	protected bool DoINeedToFollowMyLeader()
 	{
@@ -935,7 +935,7 @@ public class Player : MonoBehaviour
 		Vector3 leaderPos = leader.myMovementScript.avatarObjectBackTransform.position;
 
 		float myPosY = myPos.y;
-		// Height is ignored for the distance tests; the raw height difference is kept in myPosY
+		// Height is ignored for the distance tests; this player's own height is kept in myPosY
 		// and only checked against queue members.
 		leaderPos.y = 0;
 		myPos.y = 0;
@@ -967,8 +967,8 @@ public class Player : MonoBehaviour
 			float diffY = myPosY - queuePlayerPos.y;
 			queuePlayerPos.y = 0;
 			float distanceIQueuePlayer = Mathf.Floor(Vector3.Distance(myPos, queuePlayerPos));
-			// diffY is signed, so a queue member far below this player still passes this test;
-			// only members higher by more than one box are excluded.
+			// diffY is signed, so a queue member far above this player still passes this test;
+			// only members lower by more than one box are excluded.
 			if (distanceIQueuePlayer <= myMovementScript.boxSize && diffY <= myMovementScript.boxSize)
 			{
 				// We're very closed, maybe too much...

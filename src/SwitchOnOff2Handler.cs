@@ -40,10 +40,6 @@ public class SwitchOnOff2Handler : MonoBehaviour
     [Header("-------------------")]
     public UnityEvent OnChangedEvents;
 
-    /// <summary>
-    /// wasOn values start false, so handlers that are already on fire their On events at the first
-    /// check.
-    /// </summary>
     private float newCheck = 0;
 
     private bool wasOnAll = false;

@@ -160,10 +160,11 @@ public class TileEventListener : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Evaluates the filter groups in a fixed order (uid and event type, tile, character, player,
-	/// queue) and returns the first group that rejects the event, or yes if every group passes. A
-	/// null filter always passes. Inside a group later checks overwrite earlier ones, so the
-	/// reported reason and text come from the last failing check in that group.
+	/// Evaluates the filter groups in a fixed order (uid and event type, tile, character, enemy,
+	/// player, queue) and returns the first group that rejects the event, or yes if every group
+	/// passes. A null filter always passes. Inside a group later checks overwrite earlier ones, so
+	/// the reported reason comes from the last failing check in that group and the text from the
+	/// last one that sets it.
 	/// </summary>
 	public static PassFilters CheckFilters(TileEventFilter filterCondition, TileEvent tileEvent, out string passFiltersText) {
 		passFiltersText = string.Empty;

@@ -36,8 +36,8 @@ public class TileSingleMovement : MonoBehaviour {
 	protected bool destinationReached = true;
 
 	/// <summary>
-	/// Moves to a world position without flipping direction or the displacement, and does not move
-	/// related tiles.
+	/// Moves to a world position without negating the displacement or marking related tiles as
+	/// moving; the direction still flips on arrival.
 	/// </summary>
 	public void MoveToCustomDestination(Vector3 worldDestination) {
 
