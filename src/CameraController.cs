@@ -55,7 +55,7 @@ public class CameraController : MonoBehaviour {
       // Unscaled time keeps the camera moving while timeScale is 0, as it is on the completed
       // screen; the check against zero skips frames with no elapsed time.
       if (!targetCameraPosition.Equals(Vector3.negativeInfinity) && Time.unscaledDeltaTime > 0f) {
-        // ðŸ“Œ NOTE:
+        // 📌 NOTE:
         // When the time scale is set to 0 SmoothDamp returns NaN values
         // The next line has been modified to fix the problem by using the method signature including the `deltaTime` param
         // The next url with extended info about it:

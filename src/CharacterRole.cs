@@ -8,7 +8,7 @@ public class CharacterRole : ScriptableObject {
   public Sprite deadAvatar;
 
   // ==============================================================
-  //  ðŸ¤– Flags
+  //  🤖 Flags
   // ==============================================================
   public bool isPlayer;
   public bool isEnemy;
@@ -18,7 +18,7 @@ public class CharacterRole : ScriptableObject {
   public float waitBetweenMovements;
 
   // ==============================================================
-  //  ðŸ’› Character properties
+  //  💛 Character properties
   // ==============================================================
 
   [Header("Character properties")]
@@ -29,7 +29,7 @@ public class CharacterRole : ScriptableObject {
   public bool canBreakBoxes = false;
 
   // ==============================================================
-  //  ðŸ’š Movement properties
+  //  💚 Movement properties
   // ==============================================================
   [Header("Movement properties")]
   [Range(0.1f, 100f)]
@@ -40,7 +40,7 @@ public class CharacterRole : ScriptableObject {
   public float jumpHeight = 3f;
 
   // ==============================================================
-  //  ðŸ›¡ Player & enemy properties
+  //  🛡 Player & enemy properties
   // ==============================================================
   [Header("Player & enemy properties")]
   public float maxDistanceToFollow = 20f;
@@ -50,7 +50,7 @@ public class CharacterRole : ScriptableObject {
   public bool killPlayers = true;
 
   // ==============================================================
-  //  ðŸ’™ Player properties
+  //  💙 Player properties
   // ==============================================================
   [Header("Player properties")]
   [Tooltip("The enemy detection ranges will be divided by this factor")]

@@ -117,7 +117,7 @@ public class CompleteLevelManager : MonoBehaviour {
         }
 
         // ==============================================================
-        //  ðŸ† Check achievements
+        //  🏆 Check achievements
         // ==============================================================
         AchievementsManager achievementsManager = GameManager.Instance.achievementsManager;
         // Only the first achievement tied to this level number is unlocked.
