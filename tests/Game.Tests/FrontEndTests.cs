@@ -141,7 +141,6 @@ public class FrontEndTests
 		EngineHost.Frame();
 	}
 
-	// Job 2
 	[Fact]
 	public void MainMenuButtonsFadeToTheirScenesAndTheStoreButtonsOpenTheirUrls()
 	{
@@ -172,7 +171,6 @@ public class FrontEndTests
 		}
 	}
 
-	// Job 3
 	[Fact]
 	public void SettingsShowTheStoredChoicesAndStoreTheNewOnesReloadingOnALanguageChange()
 	{
@@ -211,7 +209,6 @@ public class FrontEndTests
 		Assert.True(EngineHost.RunUntil(() => ActiveScene() == "MainMenu", 3f));
 	}
 
-	// Job 4
 	[Fact]
 	public void FadeToShowsTheLoadingPanelLoadsTheSceneAndTheNextFaderHidesIt()
 	{
@@ -263,7 +260,6 @@ public class FrontEndTests
 		Assert.True(EngineHost.RunUntil(() => ActiveScene() == "Level02", 2f));
 	}
 
-	// Job 35
 	[Fact]
 	public void QualityAndPlatformSwitchesFollowTheStoredChoice()
 	{

@@ -56,7 +56,6 @@ public class LevelEnemyTests
 		Assert.True(plan.completed);
 	}
 
-	// Job 12
 	[Fact]
 	public void AnEnemyPatrolsItsWaypointsThereAndBack()
 	{
@@ -83,7 +82,6 @@ public class LevelEnemyTests
 		Assert.True(guard.transform.position.x > 0);
 	}
 
-	// Job 14
 	[Fact]
 	public void ATurretStaysPutFiresPooledProjectilesAndOneHittingTheHeroHurtsIt()
 	{

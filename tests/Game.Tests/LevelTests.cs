@@ -21,7 +21,6 @@ public class LevelTests
 		}, 1, defaultPlayer, setup);
 	}
 
-	// Job 6
 	[Fact]
 	public void LevelStartCollectsTheHeroesEnablesTheDefaultOneAfterItsDelayAndCountsRetries()
 	{
@@ -48,7 +47,6 @@ public class LevelTests
 		Assert.NotSame(level, manager);
 	}
 
-	// Job 7
 	[Fact]
 	public void TheActivePlayerHopsOneTileRightByAxisOrPadAndAWallBlocksIt()
 	{
@@ -105,7 +103,6 @@ public class LevelTests
 		Assert.Null(leo.myMovementScript.groundTile);
 	}
 
-	// Job 8
 	[Fact]
 	public void EnablingAnotherHeroMakesItLeaderWithCameraAndListenerAndAnUnknownNameLeavesNone()
 	{
@@ -169,7 +166,7 @@ public class LevelTests
 		Assert.Same(sam, amy.GetLeader());
 	}
 
-	// Job 10, then 15: the HUD shows the level and the heroes; a hero left behind dies when its slot counts down.
+	// The HUD shows the level and the heroes; a hero left behind dies when its slot counts down.
 	[Fact]
 	public void TheHudShowsTheHeroesAndAHeroLeftBehindDiesWhenItsCountdownEnds()
 	{
@@ -193,7 +190,6 @@ public class LevelTests
 		Assert.Equal(0, Time.timeScale);
 	}
 
-	// Job 33
 	[Fact]
 	public void TheCameraGlidesBehindItsTargetFollowsTheNewLeaderAndStopsWhileTheTargetIsDead()
 	{

@@ -46,7 +46,6 @@ public class LevelTileTests
 		return check;
 	}
 
-	// Job 17
 	[Fact]
 	public void SteppingOnAndOffATileAndIntoAZoneFiresTheirFilteredEventsAfterTheDelay()
 	{
@@ -93,7 +92,6 @@ public class LevelTileTests
 		Assert.Same(leo.myCharacter, Assert.Single(zoned).character);
 	}
 
-	// Job 18
 	[Fact]
 	public void ASpikeTileArmsWhenAHeroStepsOnItHitsItAfterTheCountdownAndATrapSinksItsTile()
 	{
@@ -152,7 +150,6 @@ public class LevelTileTests
 		Assert.Equal(1, armed);
 	}
 
-	// Job 19
 	[Fact]
 	public void AMovingTileCarriesTheHeroStandingOnItAndThenTurnsBack()
 	{
@@ -310,7 +307,6 @@ public class LevelTileTests
 		Assert.True(beacon.isOn);
 		Assert.Equal(new[] { "off", "on" }, beaconHeard);
 	}
-	// Job 36
 	[Fact]
 	public void DecorationsTurnPlayOnEnableVanishAndTheNewLeaderBlinks()
 	{

@@ -4,7 +4,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Job 1: the loader picks and stores the locale, shows the tip and fades to the next scene.
+// The loader picks and stores the locale, shows the tip and fades to the next scene.
 public class LoaderTests
 {
 	static LoaderMenuManager StartLoader(string storedLocale = null, int bestLevel = 1, SystemLanguage language = SystemLanguage.English)
