@@ -133,14 +133,11 @@ public class TileSingleMovement : MonoBehaviour {
 				displacementTranspose = 1;
 			}
 
-			Vector3 newPosition;
 			if(this.smoothStep) {
 				displacementTranspose = Mathf.SmoothStep(0f, 1f, displacementTranspose);
-				newPosition = Vector3.Lerp(this.startPosition, (Vector3)this.displacementDestination, displacementTranspose);
 			}
-			else {
-				newPosition = Vector3.Lerp(this.startPosition, (Vector3)this.displacementDestination, displacementTranspose);
-			}
+
+			Vector3 newPosition = Vector3.Lerp(this.startPosition, (Vector3)this.displacementDestination, displacementTranspose);
 			
 			/* we need to check this before we set the new position */
 			Vector3 tileOffsetDistance = newPosition - this.targetTransform.position;
